@@ -26,6 +26,7 @@ namespace DocsCloudSync
             else
             {
                 Initialize();
+                DBSqlite.fCreateDB();
                 Config.LoadConfiguration();
                 DocsFunc.CheckClientVersion(false);
             }

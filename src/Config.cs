@@ -193,14 +193,14 @@ namespace DocsCloudSync
         }
 
         /// <summary>
-        /// Negative input becomes 1, but 0 passes through, so the range is 0..5.
+        /// The range is 1..5: a chunk of 0 MB would divide by zero in FileUpload.
         /// </summary>
         public static bool SetupUploadFileCnt(string value)
         {
             int IValue = 0;
             if(int.TryParse(value, out IValue))
             {
-                if (IValue < 0) { IValue = 1; }
+                if (IValue < 1) { IValue = 1; }
                 if (IValue > 5) { IValue = 5; }
                 
                 Config.UPLOAD_FILE_COUNT = IValue;
@@ -293,12 +293,12 @@ namespace DocsCloudSync
         {
             Configuration item = null;
 
-            // An Id missing from the cached list is reset to its default in the database. The
-            // cache is not refreshed here, so UpdateConfigruation for that Id still returns false
-            // until LoadConfiguration runs again.
+            // An Id missing from the cached list is reset to its default in the database and joins
+            // the cache, so later reads and UpdateConfigruation find it.
             if (Config.ConfigurationItems.Where(x => x.Id == id).Count() == 0)
             {
                 item = Config.UpdateBaseConfiguration(id);
+                if (item != null) Config.ConfigurationItems.Add(item);
             }
             else
             {
@@ -308,11 +308,13 @@ namespace DocsCloudSync
         }
 
         /// <summary>
-        /// Only Ids already in the cached list are written. The cached value changes only after the
-        /// database update succeeds, so a failed write leaves the cache matching the stored row.
+        /// Only Ids of the default list are written; one missing from the cache is reset to its
+        /// default first. The cached value changes only after the database update succeeds, so a
+        /// failed write leaves the cache matching the stored row.
         /// </summary>
         private static bool UpdateConfigruation(int id, string value)
         {
+            Config.GetConfigurationValue(id);
             if (Config.ConfigurationItems.Where(x => x.Id == id).Count() == 0) return false;
             Configuration item = Config.ConfigurationItems.Where(x => x.Id == id).First();
             if (item == null) return false;

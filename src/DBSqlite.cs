@@ -42,6 +42,15 @@ namespace DocsCloudSync
             // that is not set changes nothing.
             return attributes & ~attributesToRemove;
         }
+        /// <summary>
+        /// 첫 실행: DB 파일이 없으면 Dll/schema.sql 로 새로 만든다.
+        /// </summary>
+        public static void fCreateDB()
+        {
+            if (File.Exists(filepath)) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(filepath));
+            fRunQuery(File.ReadAllText(System.AppDomain.CurrentDomain.BaseDirectory + @"Dll/schema.sql"));
+        }
         public static bool fRunQuery(string sql)
         {
             return fRunQuery(sql, new SQLiteParameter[0]);

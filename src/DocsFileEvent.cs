@@ -4,6 +4,7 @@ using Quartz.Impl;
 using System;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Windows;
 
 namespace DocsCloudSync
@@ -81,6 +82,14 @@ namespace DocsCloudSync
                 .WithIdentity("myTrigger", "group1")
                 .StartNow()
                 .Build();
+
+            // 백업 최초 시작: 폴더에 이미 있는 파일을 Created 이벤트로 등록
+            if (Config.BackupStartTime == "" && this.watcher != null)
+            {
+                FileInfo[] files = new DirectoryInfo(Config.SyncFolderPath).GetFiles("*", SearchOption.AllDirectories);
+                DBSqlite.fInsertFileEvent(files.Where(f => this.watcher.ValidateFile(f.FullName)).ToArray(), Config.SyncFolderPath, "Created");
+                Config.SetupBackupStartTime();
+            }
 
             // 이벤트 실행
             IsRunning = true;
