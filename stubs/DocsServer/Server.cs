@@ -135,13 +135,12 @@ namespace DocsServer
                     .Select(d => new JObject { ["FolderName"] = Path.GetFileName(d), ["FolderPath"] = d.Substring(folder.Length + 1).Replace('\\', '/') })));
             if (api != "docs.file") return Fail("Unknown api '" + api + "'.");
 
-            string target = Target(folder, f["filepath"], f["filename"]);
+            string target = Target(folder, role == "upload" ? f["folderpath"] : f["filepath"], f["filename"]);
             switch (role)
             {
                 case "check":
                     return Ok(null);
                 case "upload":
-                    target = Target(folder, f["folderpath"], f["filename"]);
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     byte[] data = Convert.FromBase64String(f["filedata"] ?? "");
                     using (FileStream stream = new FileStream(target, f["index"] == "1" ? FileMode.Create : FileMode.Append))
