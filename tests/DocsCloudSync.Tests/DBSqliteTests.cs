@@ -39,5 +39,20 @@ namespace DocsCloudSync.Tests
             DBSqlite.fInsertFileEvent("Created", "file", "/r", "c.txt", "/r/c.txt", "", "", "N", 0, "");
             Assert.Equal(1, DBSqlite.fLastFileEvent().Eventno);
         }
+
+        [Fact]
+        public void EventListShowsTheTypeNameServerPathAndIcon()
+        {
+            TestEnv.FirstStart();
+            Config.SetupServerFolderName("Backup");
+            DBSqlite.fInsertFileEvent("Renamed", "file", "/r", "Report.PDF", "/r/sub/Report.PDF", "old.pdf", "/r/sub/old.pdf", "N", 0, "");
+            DBSqlite.fInsertFileEvent("Created", "folder", "/r", "sub", "/r/sub", "", "", "N", 0, "");
+
+            var events = DBSqlite.fSelectFileEvent("N");
+            Assert.Equal("이름변경", events[0].Eventtypename);
+            Assert.Equal(@"Backup\sub\Report.PDF", events[0].Backupfilepath);
+            Assert.Equal(new[] { "FilePdfOutline", "red" }, new[] { events[0].FileIcon, events[0].FileIconColor });
+            Assert.Equal("Folder", events[1].FileIcon);
+        }
     }
 }
