@@ -1,5 +1,5 @@
 // Start of the DocsCloud server replacement (see Server.cs):
-//   mono DocsServer.exe http://127.0.0.1:8080/ <storage folder> [client version]
+//   mono DocsServer.exe http://+:80/ <storage folder> [client version]   (as root; see the README)
 using System;
 using System.Threading;
 
