@@ -112,6 +112,7 @@ namespace DocsCloudSync
         {
             Stop();
             if (this.watcher != null) this.watcher.Clear();  // 감시 데이터 비우기
+            this.watcher = null;  // 비운 감시기는 다시 쓸 수 없으므로 다음 SettingFolderWatcher 가 새로 만든다
         }
 
         /// <summary>

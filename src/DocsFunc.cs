@@ -160,9 +160,14 @@ namespace DocsCloudSync
                     startupKey.SetValue(AppName, AppDomain.CurrentDomain.BaseDirectory.ToString() + "DocsCloudSync.exe");
                     startupKey.Close();
                 }
+                else
+                {
+                    startupKey.Close();
+                }
             }
             else
             {
+                startupKey.Close();
                 startupKey = Registry.LocalMachine.OpenSubKey(runKey, true);
                 // false suppresses the exception when the value does not exist, so disabling twice
                 // is harmless.
@@ -177,9 +182,8 @@ namespace DocsCloudSync
         public static bool IsStartup(string AppName)
         {
             string runKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
-            RegistryKey startupKey = Registry.LocalMachine.OpenSubKey(runKey);
-            // The key handle is not closed here.
-            return startupKey.GetValue(AppName) != null ? true : false;
+            using (RegistryKey startupKey = Registry.LocalMachine.OpenSubKey(runKey))
+                return startupKey.GetValue(AppName) != null ? true : false;
         }
 
         /// <summary>

@@ -170,16 +170,18 @@ namespace DocsCloudSync
             int bufferSize = this.fGetBufferSize();
             byte[] fileBuffer = new byte[bufferSize];
 
-            // A single Read call; the buffer is assumed to be filled completely.
-            this.filestream.Read(fileBuffer, 0, bufferSize);
+            // Read until the buffer is full or the file ends; only the bytes read are sent.
+            int readSize = 0, count;
+            while (readSize < bufferSize && (count = this.filestream.Read(fileBuffer, readSize, bufferSize - readSize)) > 0)
+                readSize += count;
 
-            return Convert.ToBase64String(fileBuffer);
+            return Convert.ToBase64String(fileBuffer, 0, readSize);
         }
 
         public int fGetPercent()
         {
-            // Example: chunk 3 of 4 gives 75. An empty file has zero chunks and divides by zero
-            // here.
+            // Example: chunk 3 of 4 gives 75. An empty file has zero chunks: its one send is 100.
+            if (this.splitemaxindex == 0) return 100;
             return (int)((float)(this.spliteindex) / (float)(this.splitemaxindex) * 100);
         }
 

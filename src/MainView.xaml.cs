@@ -530,6 +530,8 @@ namespace DocsCloudSync
             notifyIcon.Icon = DocsCloudSync.Properties.Resources.new_32x32;
             notifyIcon.Visible = true;
             notifyIcon.Text = Config.APPNAME2;
+            // 프로그램 종료(재시작 포함) 시 트레이 아이콘 제거
+            System.Windows.Application.Current.Exit += (sender, e) => notifyIcon.Dispose();
 
             //
             // 아이콘 더블클릭하면 화면 표시
@@ -588,22 +590,22 @@ namespace DocsCloudSync
             if (items.Count == 0)
                 return;
 
-            foreach (FileEvent item in items)
-            {
-                // Any entry with the same Eventno is dropped first, so a file reported again shows
-                // once, with its newest state.
-                if (Main.FileEventItems.Where(x => x.Eventno == item.Eventno).Count() != 0)
-                {
-                    Main.FileEventItems.RemoveAll(x => x.Eventno == item.Eventno);
-                }
-            }
-
             // The list is changed and refreshed on the UI thread because this is called from the
             // file event side. FileEventItems is a plain List, not an observable collection, so
             // Items.Refresh() is what makes the ListView show changes.
             Main.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
                 delegate
                 {
+                    foreach (FileEvent item in items)
+                    {
+                        // Any entry with the same Eventno is dropped first, so a file reported
+                        // again shows once, with its newest state.
+                        if (Main.FileEventItems.Where(x => x.Eventno == item.Eventno).Count() != 0)
+                        {
+                            Main.FileEventItems.RemoveAll(x => x.Eventno == item.Eventno);
+                        }
+                    }
+
                     // TotalCount becomes the size of this batch only. It is the denominator in the
                     // per-file status line, e.g. the third file of a 10-file batch shows "[ 3 / 10
                     // ]".

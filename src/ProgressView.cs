@@ -79,20 +79,28 @@ namespace DocsCloudSync
             for (int idx = 0; idx <  result.Data.Count(); idx++)
             {
                 var Node = result.Data[idx];
-                string folderName = Node.SelectToken("FolderName").ToString();
-                string folderPath = Node.SelectToken("FolderPath").ToString();
-
-                // 로컬 폴더 생성
-                string localPath = Config.SyncFolderPath + "/" + folderPath;
-                // Server paths that resolve outside the sync folder, for example via "..", are
-                // skipped.
-                if (IsInsideFolder(Config.SyncFolderPath, localPath))
+                string folderName = "";
+                // 항목이 빠졌거나, 폴더 이름에 쓸 수 없는 문자가 있거나, 권한이 없는 폴더는 건너뛴다
+                try
                 {
-                    DirectoryInfo di = new DirectoryInfo(localPath);
-                    if (!di.Exists)
+                    folderName = Node.SelectToken("FolderName").ToString();
+                    string folderPath = Node.SelectToken("FolderPath").ToString();
+
+                    // 로컬 폴더 생성
+                    string localPath = Config.SyncFolderPath + "/" + folderPath;
+                    // Server paths that resolve outside the sync folder, for example via "..", are
+                    // skipped.
+                    if (IsInsideFolder(Config.SyncFolderPath, localPath))
                     {
-                        di.Create();
+                        DirectoryInfo di = new DirectoryInfo(localPath);
+                        if (!di.Exists)
+                        {
+                            di.Create();
+                        }
                     }
+                }
+                catch (Exception)
+                {
                 }
 
                 // 상태 표시

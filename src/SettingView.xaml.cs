@@ -1,6 +1,7 @@
 using CefSharp.Wpf;
 using DocsCloudSync.model;
 using System;
+using System.Linq;
 using System.Windows;
 using FontAwesome.WPF;
 using System.Windows.Input;
@@ -173,7 +174,8 @@ namespace DocsCloudSync
                 return;
             }
 
-            foreach (Object tmpItem in listEnableFileExtDefaultN.Items)
+            // 사용자 목록과 기본 목록 모두에서 중복 확인
+            foreach (Object tmpItem in listEnableFileExtDefaultN.Items.Cast<Object>().Concat(listEnableFileExtDefaultY.Items.Cast<Object>()))
             {
                 if (tmpItem.ToString().Equals(enableExt.ToLower()))
                 {

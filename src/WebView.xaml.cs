@@ -113,7 +113,7 @@ namespace DocsCloudSync
 
         private void login()
         {
-            string loginServerUrl = "http://docs.cyrinex.example/view/client/server";
+            string loginServerUrl = "https://docs.cyrinex.example/view/client/server";
 
             this.Title = "로그인";
             this.Height = 800;

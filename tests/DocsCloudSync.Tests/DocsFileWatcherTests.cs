@@ -45,5 +45,27 @@ namespace DocsCloudSync.Tests
                 fileEvent.Clear();
             }
         }
+
+        [Fact]
+        public void WatchingResumesAfterClear()
+        {
+            TestEnv.FirstStart();
+            string root = TestEnv.NewFolder();
+
+            DocsFileEvent fileEvent = new DocsFileEvent();
+            fileEvent.SettingFolderWatcher(root);
+            fileEvent.Clear();
+            fileEvent.SettingFolderWatcher(root);
+            try
+            {
+                File.WriteAllText(Path.Combine(root, "again.txt"), "again");
+                TestEnv.WaitFor(() => DBSqlite.fSelectFileEvent("N").Any(x => x.Filename == "again.txt"));
+                Assert.Contains(DBSqlite.fSelectFileEvent("N"), x => x.Filename == "again.txt");
+            }
+            finally
+            {
+                fileEvent.Clear();
+            }
+        }
     }
 }
