@@ -182,7 +182,7 @@ namespace DocsCloudSync
         {
             // Example: chunk 3 of 4 gives 75. An empty file has zero chunks: its one send is 100.
             if (this.splitemaxindex == 0) return 100;
-            return (int)((float)(this.spliteindex) / (float)(this.splitemaxindex) * 100);
+            return (int)((float)this.spliteindex / this.splitemaxindex * 100);
         }
 
         public long fGetFileIndex()
@@ -205,17 +205,17 @@ namespace DocsCloudSync
 
             // Splitesize * 1048576 is computed in int before widening, so chunk sizes of 2048 MB
             // or more overflow.
-            long uint_最大ファイルxxKB = this.Splitesize * (1024 * 1024);
+            long chunkBytes = this.Splitesize * (1024 * 1024);
             if (this.spliteindex < this.splitemaxindex)
             {
-                return (int)uint_最大ファイルxxKB;
+                return (int)chunkBytes;
 
 
             }
             else if (this.spliteindex == this.splitemaxindex)
             {
                 // The last chunk takes the remainder: a 5 MB file in 2 MB chunks ends with 1 MB.
-                return (int)(this.Filesize - uint_最大ファイルxxKB * (this.spliteindex - 1));
+                return (int)(this.Filesize - chunkBytes * (this.spliteindex - 1));
             }
             else
             {
@@ -225,11 +225,11 @@ namespace DocsCloudSync
 
         public int fGetTotalSendCount()
         {
-            long uint_最大ファイルxxKB = this.Splitesize * (1024 * 1024);
+            long chunkBytes = this.Splitesize * (1024 * 1024);
 
             // Rounds up: a 5 MB file in 2 MB chunks gives 3 sends.
-            long result = (long)(this.Filesize / uint_最大ファイルxxKB);
-            if (this.Filesize % uint_最大ファイルxxKB != 0)
+            long result = this.Filesize / chunkBytes;
+            if (this.Filesize % chunkBytes != 0)
                 result++;
 
             return (int)result;
