@@ -134,10 +134,10 @@ namespace DocsCloudSync
             {
                 bool avail = false;
 
-                foreach (System.Net.SecurityProtocolType SecurityProtocolTypes in Enum.GetValues(typeof(System.Net.SecurityProtocolType)))
+                foreach (System.Net.SecurityProtocolType protocolType in Enum.GetValues(typeof(System.Net.SecurityProtocolType)))
                 {
                     // https://msdn.microsoft.com/ko-kr/library/system.net.securityprotocoltype(v=vs.110).aspx
-                    if (SecurityProtocolTypes.GetHashCode() == 3072)
+                    if (protocolType == System.Net.SecurityProtocolType.Tls12)
                     {
                         avail = true;
                     }

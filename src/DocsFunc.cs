@@ -157,7 +157,7 @@ namespace DocsCloudSync
                     startupKey = Registry.LocalMachine.OpenSubKey(runKey, true);
                     // BaseDirectory already ends with a separator, so plain concatenation gives a
                     // full path.
-                    startupKey.SetValue(AppName, AppDomain.CurrentDomain.BaseDirectory.ToString() + "DocsCloudSync.exe");
+                    startupKey.SetValue(AppName, AppDomain.CurrentDomain.BaseDirectory + "DocsCloudSync.exe");
                     startupKey.Close();
                 }
                 else
@@ -183,7 +183,7 @@ namespace DocsCloudSync
         {
             string runKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
             using (RegistryKey startupKey = Registry.LocalMachine.OpenSubKey(runKey))
-                return startupKey.GetValue(AppName) != null ? true : false;
+                return startupKey.GetValue(AppName) != null;
         }
 
         /// <summary>
@@ -250,8 +250,8 @@ namespace DocsCloudSync
             NetworkInterface[] networkList = NetworkInterface.GetAllNetworkInterfaces();
             // Only the first interface reported by the OS is used, so the result depends on
             // adapter enumeration order.
-            PhysicalAddress nnn = networkList[0].GetPhysicalAddress();
-            byte[] bytes = nnn.GetAddressBytes();
+            PhysicalAddress address = networkList[0].GetPhysicalAddress();
+            byte[] bytes = address.GetAddressBytes();
             for (int i = 0; i < bytes.Length; i++)
             {
                 if (i != bytes.Length - 1)
