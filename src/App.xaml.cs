@@ -72,8 +72,7 @@ namespace DocsCloudSync
 
             if (File.Exists(assemblyPath) == true)
             {
-                Assembly assembly = Assembly.LoadFile(assemblyPath);
-                return assembly;
+                return Assembly.LoadFile(assemblyPath);
             }
             else
                 return null;

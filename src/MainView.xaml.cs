@@ -354,7 +354,7 @@ namespace DocsCloudSync
                 lbVersion.Text = "v " + Config.ClientVersion;
 
                 // 윈도우 투명도
-                this.Opacity = (double)Config.WindowTransparency * 0.1;
+                this.Opacity = Config.WindowTransparency * 0.1;
 
                 // 공지사항
                 if (Config.NotificationViewStatus == "uncheck")

@@ -50,7 +50,7 @@ namespace DocsCloudSync
 
                     // Work runs on a background thread started before ShowDialog, so the UI stays
                     // responsive.
-                    thread = new Thread(new ParameterizedThreadStart((unused) => createFolder()));
+                    thread = new Thread(createFolder);
                     thread.Start();
                     this.ShowDialog();
 

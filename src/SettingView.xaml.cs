@@ -75,7 +75,7 @@ namespace DocsCloudSync
                 e.Handled = regex.IsMatch(e.Text);
             };
 
-            checkAutoDislplayWindow.IsChecked = Config.AutoDislplyWindow == "Y"? true : false;
+            checkAutoDislplayWindow.IsChecked = Config.AutoDislplyWindow == "Y";
             checkAutoDislplayWindow.Checked += delegate (object sender, RoutedEventArgs e)
             {
                 Config.SetupAutoDislplayWindow(true);
@@ -85,7 +85,7 @@ namespace DocsCloudSync
                 Config.SetupAutoDislplayWindow(false);
             };
 
-            checkBootstart.IsChecked = Config.FileEventState == "Y" ? true : false;
+            checkBootstart.IsChecked = Config.FileEventState == "Y";
             checkBootstart.Checked += delegate (object sender, RoutedEventArgs e)
             {
                 Config.SetupFileEventState(true);
@@ -95,7 +95,7 @@ namespace DocsCloudSync
                 Config.SetupFileEventState(false);
             };
 
-            checkSyncDelete.IsChecked = Config.EventSyncDelete == "Y" ? true : false;
+            checkSyncDelete.IsChecked = Config.EventSyncDelete == "Y";
             checkSyncDelete.Checked += delegate (object sender, RoutedEventArgs e)
             {
                 Config.SetupEventSyncDelete(true);
